@@ -252,6 +252,10 @@ namespace BL3675
 
                     byte[] buff = new byte[len + 7];
                     Array.Copy(rep.reportBuff, buff, buff.Length);
+                    lock (dataParse.byteBuff)
+                    {
+                        dataParse.byteBuff.AddRange(buff);
+                    }
                     switch (cmdType)
                     {
                         case CmdType.SetTime:
@@ -267,6 +271,11 @@ namespace BL3675
 
             this.Dispatcher.Invoke(new Action(() =>
             {
+                txtMsg.AppendText(string.Format("接收：{0}", msg) + Environment.NewLine);
+                if (temp != "")
+                {
+                    txtMsg.AppendText(temp + Environment.NewLine);
+                }
             }));
 
         }
@@ -501,6 +510,13 @@ namespace BL3675
                     { }
                     break;
                 case "menuTH":
+                    {
+                        TempHumWindow tempHumWindow = new TempHumWindow();
+                        tempHumWindow.Owner = this;
+                        tempHumWindow.ShowInTaskbar = false;
+                        tempHumWindow.TempUnit = CMD.TempUnit;
+                        tempHumWindow.ShowDialog();
+                    }
                     break;
                 default:
                     { }
@@ -514,7 +530,7 @@ namespace BL3675
             xmlConfig inicfg = new xmlConfig();
             inicfg.IniReset();
             string lan = inicfg.ReadConfig("Language");
-            App.UpdateCulture("en-US");
+            App.UpdateCulture(lan);
 
             if (isConnect)
             {
@@ -530,13 +546,14 @@ namespace BL3675
 
         private void btnClear_Click(object sender, RoutedEventArgs e)
         {
-
+            txtMsg.Clear();
         }
 
         public void WriteMsg(string msg)
         {
             this.Dispatcher.Invoke(new Action(() =>
             {
+                txtMsg.AppendText(msg + Environment.NewLine);
             }));
         }
 
