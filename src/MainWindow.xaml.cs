@@ -346,8 +346,12 @@ namespace BL3675
 
             Debug.WriteLine("-----------------usbinsert----------------------------");
 
-            // Replaced on every insert; if isConnect is still true, the loop opens nothing.
-            usbHID = new USBHID();
+            // Replaced only when no device is open; if isConnect is still true, the loop opens
+            // nothing and the open object is kept.
+            if (!isConnect)
+            {
+                usbHID = new USBHID();
+            }
 
             var devs = usbHID.GetDeviceList();
             foreach (var d in devs)
@@ -567,6 +571,8 @@ namespace BL3675
             bool bRev = false;
             if (isConnect)
             {
+                // A reply that came after an earlier wait timed out must not answer this command.
+                ResponseEvent.Reset();
                 usbHID.WriteUSBHID(cmd);
                 // ResponseEvent is auto-reset: one Set releases exactly one wait.
                 bRev = ResponseEvent.WaitOne(1000);
@@ -600,7 +606,12 @@ namespace BL3675
                     // leading sign.
                     string str = cboTimeZone.SelectedItem.ToString().Replace("UTC ", "");
                     int timeZone = Int32.Parse(str);
-                    int timeStamp = Int32.Parse(txtTimeStamp.Text);
+                    int timeStamp;
+                    if (!Int32.TryParse(txtTimeStamp.Text, out timeStamp))
+                    {
+                        MessageBox.Show(this.FindResource("lblSetTImeError") as string);
+                        return;
+                    }
                     // Set before sending so the reply handler can tell which command it answers.
                     cmdType = CmdType.SetTime;
                     cmd = CMD.SetDeviceTime(timeZone, timeStamp);
