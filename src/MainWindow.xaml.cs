@@ -59,7 +59,7 @@ namespace BL3675
 
         public bool IsRealTime = true;
 
-        private ProgressWindow mainProgessWindow = null;
+        private ProgressWindow mainProgressWindow = null;
 
         public Rect rcnormal;
         public bool MaxNormalFlag = true;
@@ -77,7 +77,7 @@ namespace BL3675
             lblSoftName.Content = lblSoftName.Content?.ToString() + "  V" + System.Reflection.Assembly.GetEntryAssembly().GetName().Version.ToString();
             txtTimeStamp.Text = Tools.GetTimeStamp(Tools.TimeStampType.T10);
 
-            mainProgessWindow = new ProgressWindow();
+            mainProgressWindow = new ProgressWindow();
             dataParse.dataCallBack += new DataParse.DataCallBack(dataCallBackFun);
 
             // 新建USB设备监视器实例
@@ -162,7 +162,7 @@ namespace BL3675
             // Stopped first so the timeout message shows once per start.
             TimeOutTimer.Stop();
 
-            mainProgessWindow.Visibility = System.Windows.Visibility.Hidden;
+            mainProgressWindow.Visibility = System.Windows.Visibility.Hidden;
 
             string msg = (string)this.FindResource("msgTimeOut");
 

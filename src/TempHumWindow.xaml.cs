@@ -55,7 +55,7 @@ namespace BL3675
         /// set in XAML must match the C case here.
         /// </summary>
         private static DependencyProperty TempUnitProperty = DependencyProperty.Register("TempUnit", typeof(TempEnum), typeof(TempHumWindow),
-            new PropertyMetadata(TempEnum.C, new PropertyChangedCallback(TempUntiPropertyCallBack)));
+            new PropertyMetadata(TempEnum.C, new PropertyChangedCallback(TempUnitPropertyCallBack)));
         public TempEnum TempUnit
         {
             get
@@ -67,7 +67,7 @@ namespace BL3675
                 SetValue(TempUnitProperty, value);
             }
         }
-        static void TempUntiPropertyCallBack(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        static void TempUnitPropertyCallBack(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var tempHumWindow = d as TempHumWindow;
             if (e.NewValue != e.OldValue)
