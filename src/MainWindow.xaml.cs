@@ -365,8 +365,7 @@ namespace BL3675
                         isConnect = true;
                         msgCallBack("Open Success!");
 
-                        string devStatus = (string)this.FindResource("devStatus2");
-                        StatusItem.Content = devStatus;
+                        StatusItem.Content = this.FindResource("devStatus2");
 
                         lblSetTime.Content = "";
 
@@ -377,8 +376,7 @@ namespace BL3675
                         lblSetTime.Content = "";
                         isConnect = false;
                         msgCallBack("Open Fail!");
-                        string devStatus = (string)this.FindResource("devStatus3");
-                        StatusItem.Content = devStatus;
+                        StatusItem.Content = this.FindResource("devStatus3");
                     }
                     break;
                 }
@@ -442,7 +440,7 @@ namespace BL3675
         /// </summary>
         private void MenuItem_Click(object sender, RoutedEventArgs e)
         {
-            MenuItem mi = (sender as MenuItem);
+            MenuItem mi = sender as MenuItem;
             switch (mi.Name)
             {
                 case "menuNew":
@@ -466,13 +464,11 @@ namespace BL3675
                         // fetched again after the culture changes.
                         if (isConnect)
                         {
-                            string devStatus = (string)this.FindResource("devStatus2");
-                            StatusItem.Content = devStatus;
+                            StatusItem.Content = this.FindResource("devStatus2");
                         }
                         else
                         {
-                            string devStatus = (string)this.FindResource("devStatus1");
-                            StatusItem.Content = devStatus;
+                            StatusItem.Content = this.FindResource("devStatus1");
                         }
 
                     }
@@ -485,13 +481,11 @@ namespace BL3675
 
                         if (isConnect)
                         {
-                            string devStatus = (string)this.FindResource("devStatus2");
-                            StatusItem.Content = devStatus;
+                            StatusItem.Content = this.FindResource("devStatus2");
                         }
                         else
                         {
-                            string devStatus = (string)this.FindResource("devStatus1");
-                            StatusItem.Content = devStatus;
+                            StatusItem.Content = this.FindResource("devStatus1");
                         }
                     }
                     break;
@@ -538,13 +532,11 @@ namespace BL3675
 
             if (isConnect)
             {
-                string devStatus = (string)this.FindResource("devStatus2");
-                StatusItem.Content = devStatus;
+                StatusItem.Content = this.FindResource("devStatus2");
             }
             else
             {
-                string devStatus = (string)this.FindResource("devStatus1");
-                StatusItem.Content = devStatus;
+                StatusItem.Content = this.FindResource("devStatus1");
             }
         }
 
@@ -577,15 +569,7 @@ namespace BL3675
                 // ResponseEvent is auto-reset: one Set releases exactly one wait.
                 bRev = ResponseEvent.WaitOne(1000);
                 cmdType = CmdType.None;
-                if (bRev)
-                {
-                    return bRev;
-                }
-                else
-                {
-                    return bRev;
-                }
-
+                return bRev;
             }
             else
             {
@@ -642,14 +626,12 @@ namespace BL3675
         /// </summary>
         private void SetTime()
         {
-            byte[] cmd = new byte[2];
-            string str = cboTimeZone.SelectedItem.ToString().Replace("UTC ", "");
             // TimeSpan.Hours drops minutes and truncates toward zero: +5:30 sends 5 and -3:30
             // sends -3.
-            int timeZone = (System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours);
+            int timeZone = System.TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours;
             int timeStamp = Int32.Parse(Tools.GetTimeStamp(Tools.TimeStampType.T10));
             cmdType = CmdType.SetTime;
-            cmd = CMD.SetDeviceTime(timeZone, timeStamp);
+            byte[] cmd = CMD.SetDeviceTime(timeZone, timeStamp);
             if (isConnect)
             {
                 WriteMsg(string.Format("发送：{0}", BitConverter.ToString(cmd)));
@@ -663,8 +645,7 @@ namespace BL3675
                         // thread.
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            string msg = this.FindResource("lblSetTImeError") as string;
-                            lblSetTime.Content = msg;
+                            lblSetTime.Content = this.FindResource("lblSetTImeError");
                             lblSetTime.Foreground = new SolidColorBrush(Colors.Red);
                         }));
 
@@ -673,8 +654,7 @@ namespace BL3675
                     {
                         this.Dispatcher.Invoke(new Action(() =>
                         {
-                            string msg = this.FindResource("lblSetTImeOK") as string;
-                            lblSetTime.Content = msg;
+                            lblSetTime.Content = this.FindResource("lblSetTImeOK");
                             lblSetTime.Foreground = new SolidColorBrush(Colors.Green);
                         }));
 
