@@ -13,8 +13,7 @@ namespace BL3675
 
         public static string GetTimeStamp(TimeStampType type)
         {
-            string r = GetTimeStamp(type, DateTime.Now);
-            return r;
+            return GetTimeStamp(type, DateTime.Now);
         }
 
         public static string GetTimeStamp(TimeStampType type, DateTime time)
@@ -26,15 +25,15 @@ namespace BL3675
                     // 621355968000000000 is the .NET tick count at 1970-01-01 00:00 UTC, so T10
                     // gives Unix seconds and T13 gives Unix milliseconds. For example, 1970-01-01
                     // 00:00:01 UTC gives "1" and "1000".
-                    result = ((time.ToUniversalTime().Ticks - 621355968000000000) / 10000000).ToString();
+                    result = ((time.ToUniversalTime().Ticks - 621355968000000000) / TimeSpan.TicksPerSecond).ToString();
                     break;
                 case TimeStampType.T13:
-                    result = ((time.ToUniversalTime().Ticks - 621355968000000000) / 10000).ToString();
+                    result = ((time.ToUniversalTime().Ticks - 621355968000000000) / TimeSpan.TicksPerMillisecond).ToString();
                     break;
                 case TimeStampType.T18:
                     // T18 keeps the absolute tick count, epoch offset included. ConvertToTime
                     // takes the offset back out.
-                    result = ((time.ToUniversalTime().Ticks)).ToString();
+                    result = time.ToUniversalTime().Ticks.ToString();
                     break;
                 default:
                     break;
@@ -53,10 +52,10 @@ namespace BL3675
             switch (type)
             {
                 case TimeStampType.T10:
-                    lTime = timeStamp * 10000000;
+                    lTime = timeStamp * TimeSpan.TicksPerSecond;
                     break;
                 case TimeStampType.T13:
-                    lTime = timeStamp * 10000;
+                    lTime = timeStamp * TimeSpan.TicksPerMillisecond;
                     break;
                 case TimeStampType.T18:
                     lTime = timeStamp - 621355968000000000;
@@ -66,10 +65,7 @@ namespace BL3675
             }
 
             TimeSpan toNow = new TimeSpan(lTime);
-            DateTime targetDt = dt.Add(toNow);
-
-            dt = targetDt;
-            return dt.ToString("yyyy-MM-dd HH:mm:ss");
+            return dt.Add(toNow).ToString("yyyy-MM-dd HH:mm:ss");
         }
 
         /// <summary>
