@@ -36,7 +36,6 @@ namespace BL3675
             string fileVersion = System.Windows.Forms.Application.ProductVersion;
             lblVersion.Content = string.Format("Version： {0}", fileVersion);
         }
-        int i = 0;
 
         private void lblVersion_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {

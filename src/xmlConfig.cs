@@ -75,8 +75,6 @@ namespace BL3675
         /// <returns></returns>
         public string ReadConfig(string key)
         {
-            string value;
-
             // Reads the document held in Config, so writes made by other instances are not seen. A
             // missing key and a stored empty value both return "".
             XmlNodeList nodes = Config.SelectSingleNode("appSettings").ChildNodes;
@@ -88,8 +86,7 @@ namespace BL3675
 
                 if (elementKey == key)
                 {
-                    value = element.GetAttribute("value");
-                    return value;
+                    return element.GetAttribute("value");
                 }
             }
 
@@ -146,7 +143,7 @@ namespace BL3675
         public void CreateNode(XmlDocument xmlDoc, XmlNode parentNode, string key, string value)
         {
             XmlNode node = xmlDoc.CreateNode(XmlNodeType.Element, "add", null);
-            XmlElement ele = ((XmlElement)node);
+            XmlElement ele = (XmlElement)node;
             ele.SetAttribute("key", key);
             ele.SetAttribute("value", value);
 
@@ -198,11 +195,11 @@ namespace BL3675
                 foreach (string key in allKeys)
                 {
                     // Url gets the assembly name appended only when the file is first created. For
-                    // example, "X/" with name "App" becomes "X/App/". Merges at 357 copy Url
-                    // unchanged.
+                    // example, "X/" with name "App" becomes "X/App/". Merges into an existing file
+                    // copy Url unchanged.
                     if (key == "Url")
                     {
-                        WriteConfig(key, (config.AppSettings.Settings[key].Value + strAccess + "/"));
+                        WriteConfig(key, config.AppSettings.Settings[key].Value + strAccess + "/");
                     }
                     else
                     {
@@ -282,8 +279,7 @@ namespace BL3675
         /// <returns></returns>
         public XmlNode FindNode(string xPath)
         {
-            XmlNode xNode = this.SelectSingleNode(xPath);
-            return xNode;
+            return this.SelectSingleNode(xPath);
         }
 
         /// <summary>
@@ -305,8 +301,7 @@ namespace BL3675
         /// <returns></returns>
         public XmlNodeList GetNodeList(string xPath)
         {
-            XmlNodeList xNode = this.SelectSingleNode(xPath).ChildNodes;
-            return xNode;
+            return this.SelectSingleNode(xPath).ChildNodes;
         }
     }
 
