@@ -50,7 +50,7 @@ namespace BL3675
         {
             get
             {
-                return (float)(GetValue(NumProperty));
+                return (float)GetValue(NumProperty);
             }
             set
             {
@@ -88,7 +88,7 @@ namespace BL3675
         {
             get
             {
-                return (string)(GetValue(UnitProperty));
+                return (string)GetValue(UnitProperty);
             }
             set
             {
@@ -105,7 +105,7 @@ namespace BL3675
         {
             get
             {
-                return (float)(GetValue(MaxNumProperty));
+                return (float)GetValue(MaxNumProperty);
             }
             set
             {
@@ -136,7 +136,7 @@ namespace BL3675
         {
             get
             {
-                return (float)(GetValue(MinNumProperty));
+                return (float)GetValue(MinNumProperty);
             }
             set
             {
@@ -153,7 +153,7 @@ namespace BL3675
         {
             get
             {
-                return (float)(GetValue(SizeProperty));
+                return (float)GetValue(SizeProperty);
             }
             set
             {
@@ -169,7 +169,7 @@ namespace BL3675
         {
             get
             {
-                return (string)(GetValue(formatProperty));
+                return (string)GetValue(formatProperty);
             }
             set
             {
